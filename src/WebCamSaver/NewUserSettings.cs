@@ -29,6 +29,15 @@ namespace WebCamSaver
 		private	Font				textFont			= null;
 		private	Color				textColor			= Color.White;
 		
+		// A first run gets the default font; the loaders bring the stored one otherwise
+		public NewUserSettings( bool firstRun )
+		{
+			camList = new ArrayList();
+			
+			if ( firstRun )
+				textFont = new Font( "Arial", 16 );
+		}
+		
 		public Font TextFont
 		{
 			get

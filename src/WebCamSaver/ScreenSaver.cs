@@ -452,6 +452,19 @@ namespace WebCamSaver
 
 		}
 
+		private void ScreenSaver_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			// the window gets a move as soon as it appears under the pointer: remember that spot
+			if( initialMousePosition.IsEmpty )
+			{
+				initialMousePosition = new System.Drawing.Point( e.X, e.Y );
+			}
+			else if( Math.Abs( e.X - initialMousePosition.X ) > 10 || Math.Abs( e.Y - initialMousePosition.Y ) > 10 )
+			{
+				KillScreenSaver();
+			}
+		}
+
 		private void ScreenSaver_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			KillScreenSaver();
