@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Net;
@@ -71,6 +72,23 @@ namespace WebCamSaver.Tests
 			int port = ( ( IPEndPoint )listener.LocalEndpoint ).Port;
 			listener.Stop();
 			return port;
+		}
+
+		// Runs the program from a folder, with its settings in config unless that is null, where no
+		// cam answers
+		public static void RunProgram( string folder, string mode, string config )
+		{
+			ProcessStartInfo start = new ProcessStartInfo( "mono", "WebCamSaver.exe " + mode );
+			start.UseShellExecute = false;
+			start.WorkingDirectory = folder;
+			start.EnvironmentVariables[ "MONO_IOMAP" ] = "all";
+			start.EnvironmentVariables[ "http_proxy" ] = "http://127.0.0.1:" + DeadPort();
+			if ( config != null )
+				start.EnvironmentVariables[ "XDG_CONFIG_HOME" ] = config;
+			using ( Process program = Process.Start( start ) )
+			{
+				Assert.True( program.WaitForExit( 60000 ) );
+			}
 		}
 
 		public static string NewFolder()

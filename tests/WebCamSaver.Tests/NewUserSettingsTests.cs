@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -20,16 +19,7 @@ namespace WebCamSaver.Tests
 		{
 			// The program itself, from no settings: no cam answers, so /s only loads the settings
 			string config = Helpers.NewFolder();
-			ProcessStartInfo start = new ProcessStartInfo( "mono", "WebCamSaver.exe /s" );
-			start.UseShellExecute = false;
-			start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-			start.EnvironmentVariables[ "XDG_CONFIG_HOME" ] = config;
-			start.EnvironmentVariables[ "MONO_IOMAP" ] = "all";
-			start.EnvironmentVariables[ "http_proxy" ] = "http://127.0.0.1:" + Helpers.DeadPort();
-			using ( Process program = Process.Start( start ) )
-			{
-				Assert.True( program.WaitForExit( 60000 ) );
-			}
+			Helpers.RunProgram( AppDomain.CurrentDomain.BaseDirectory, "/s", config );
 
 			string[] stored = Directory.GetFiles( config, "WebCamSaver.xml", SearchOption.AllDirectories );
 			NewUserSettings settings = new NewUserSettings( false );

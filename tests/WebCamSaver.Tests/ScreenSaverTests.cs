@@ -26,18 +26,6 @@ namespace WebCamSaver.Tests
 			return settings;
 		}
 
-		private static void RunProgram( string folder, string mode )
-		{
-			ProcessStartInfo start = new ProcessStartInfo( "mono", "WebCamSaver.exe " + mode );
-			start.UseShellExecute = false;
-			start.WorkingDirectory = folder;
-			start.EnvironmentVariables[ "MONO_IOMAP" ] = "all";
-			using ( Process program = Process.Start( start ) )
-			{
-				Assert.True( program.WaitForExit( 60000 ) );
-			}
-		}
-
 		[Fact]
 		public void TheScreenSaverShowsACamAndNPicksAnotherAndAMoveEndsIt()
 		{
@@ -134,7 +122,7 @@ namespace WebCamSaver.Tests
 			File.Copy( Path.Combine( folder, "WebCamSaver.exe" ), Path.Combine( folder, "WebCamSaver.scr" ) );
 			Registry.CurrentUser.CreateSubKey( "Control Panel\\Desktop" ).Close();
 
-			RunProgram( folder, "/u" );
+			Helpers.RunProgram( folder, "/u", null );
 
 			using ( RegistryKey desktop = Registry.CurrentUser.OpenSubKey( "Control Panel\\Desktop" ) )
 				Assert.Equal( Path.Combine( folder, "WebCamSaver.scr" ), desktop.GetValue( "SCRNSAVE.EXE" ) );
