@@ -23,7 +23,6 @@ namespace WebCamSaver
 		private AutoResetEvent		wakeUp		= new AutoResetEvent( false );
 		private bool				quit		= false;
 		private WebCam[]			quadCams	= new WebCam[ 4 ];
-		private WebCam				webCam		= null;
 		private Image				img			= null;
 		private int					currentCam	= 0;
 		private int					nextPlace	= 0;
@@ -46,11 +45,12 @@ namespace WebCamSaver
 			}
 		}
 		
+		// The cam shown, or in quad mode the cam of the first place
 		public WebCam WebCam
 		{
 			get
 			{
-				return webCam;
+				return quadCams[ 0 ];
 			}
 		}
 		
@@ -101,8 +101,7 @@ namespace WebCamSaver
 					quadCams[ 0 ] = PickCam();
 				}
 				
-				webCam		= quadCams[ 0 ];
-				nextPlace	= 0;
+				nextPlace = 0;
 			}
 			
 			wakeUp.Set();
