@@ -40,5 +40,5 @@ public struct OLECMDTEXT
 	/// The text buffer is marshalled inline as 100 Unicode characters.
 	/// </summary>
 	[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
-	public char rgwz;
+	public string rgwz;
 }

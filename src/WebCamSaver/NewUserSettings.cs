@@ -278,6 +278,8 @@ namespace WebCamSaver
 				objReader.Close();
 				wcsFile.Close();
 				
+				// The parser below passes over errors, so a corrupt or truncated file is caught here
+				new XmlDocument().LoadXml( xml );
 				newUserSettings.UpdateSettingsFromXML( xml );
 			}
 			catch

@@ -64,7 +64,7 @@ namespace WebCamSaver
 				otherScreens = new ArrayList();
 			}
 
-			this.imageBuffer = new System.Drawing.Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height);
+			this.imageBuffer = new System.Drawing.Bitmap(Screen.AllScreens[ screenNumber ].Bounds.Width, Screen.AllScreens[ screenNumber ].Bounds.Height);
 			this.screenNumber = screenNumber;
 
 			SetStyle(ControlStyles.Opaque, true);
@@ -308,6 +308,7 @@ namespace WebCamSaver
 
 				// Insert value into Registry
 				regKey.SetValue( "SCRNSAVE.EXE", shortPath );
+				regKey.Close();
 			}
 			catch
 			{
@@ -588,14 +589,20 @@ namespace WebCamSaver
 				{
 					theGraphics.DrawImage( capThread.Img, new System.Drawing.Rectangle(0,0,imageBuffer.Width, imageBuffer.Height));
 				}
+				theGraphics.Dispose();
 			}
 			finally
 			{
 				Monitor.Exit( capThread );
 			}		
-			Invalidate();
-			Update();
-			Application.DoEvents();
+			// repaint on the window's own thread; a window that has closed meanwhile is left alone
+			try
+			{
+				BeginInvoke( new MethodInvoker( this.Refresh ) );
+			}
+			catch( InvalidOperationException )
+			{
+			}
 		}
 		
 
@@ -605,7 +612,9 @@ namespace WebCamSaver
 			{
 				try
 				{
-					e.Graphics.DrawImage( this.imageBuffer, this.ClientRectangle );
+					// the capture thread draws into the buffer under the same lock
+					lock( capThread )
+						e.Graphics.DrawImage( this.imageBuffer, this.ClientRectangle );
 				}
 				catch
 				{

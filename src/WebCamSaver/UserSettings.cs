@@ -454,8 +454,15 @@ namespace WebCamSaver
 		{
 			IsolatedStorageFileStream wcsFile = new IsolatedStorageFileStream( "WebCamSaver.cfg", FileMode.Open );
 			BinaryFormatter wcsFormatter = new BinaryFormatter();
-			UserSettings us = ( UserSettings )wcsFormatter.Deserialize( wcsFile );
-			wcsFile.Close();
+			UserSettings us;
+			try
+			{
+				us = ( UserSettings )wcsFormatter.Deserialize( wcsFile );
+			}
+			finally
+			{
+				wcsFile.Close();
+			}
 			
 			// If the cam list is empty, then add the default cams
 			if ( 0 == us.CamList.Count )

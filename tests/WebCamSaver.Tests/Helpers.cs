@@ -22,13 +22,18 @@ namespace WebCamSaver.Tests
 		// the one that the program's code gets: of this domain and of the program's assembly.
 		public static void ClearStore()
 		{
-			IsolatedStorageFile store = IsolatedStorageFile.GetStore( IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly,
-				UrlOf( AppDomain.CurrentDomain.Evidence ), UrlOf( typeof( NewUserSettings ).Assembly.Evidence ) );
+			IsolatedStorageFile store = Store();
 			foreach ( string name in new string[] { "WebCamSaver.xml", "WebCamSaver.cfg" } )
 			{
 				if ( store.GetFileNames( name ).Length > 0 )
 					store.DeleteFile( name );
 			}
+		}
+
+		public static IsolatedStorageFile Store()
+		{
+			return IsolatedStorageFile.GetStore( IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly,
+				UrlOf( AppDomain.CurrentDomain.Evidence ), UrlOf( typeof( NewUserSettings ).Assembly.Evidence ) );
 		}
 
 		private static Url UrlOf( Evidence evidence )

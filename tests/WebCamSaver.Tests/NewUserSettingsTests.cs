@@ -81,6 +81,9 @@ namespace WebCamSaver.Tests
 			old.TextFont = new Font( "DejaVu Sans", 14 );
 			old.RegisterUser( "Someone@Example.com", 1234 );
 			old.Serialize();
+			// A settings file that a failed save cut short is passed over as well
+			using ( StreamWriter file = new StreamWriter( Helpers.Store().CreateFile( "WebCamSaver.xml" ) ) )
+				file.Write( "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<newusersettings>\n  <changeCamInterval setting=\"3\" />\n  <webT" );
 
 			NewUserSettings converted = NewUserSettings.LoadSettings();
 

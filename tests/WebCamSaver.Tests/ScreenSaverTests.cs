@@ -31,14 +31,16 @@ namespace WebCamSaver.Tests
 		{
 			int port = Helpers.StartServer();
 			SaveCams( "http://127.0.0.1:" + port + "/one.jpg", "http://127.0.0.1:" + port + "/two.jpg" );
+			// The window is touched on its own thread alone, as WinForms checks under a debugger
+			Control.CheckForIllegalCrossThreadCalls = true;
 			ScreenSaver saver = new ScreenSaver( Array.IndexOf( Screen.AllScreens, Screen.PrimaryScreen ) );
 			saver.Show();
 
 			CaptureThread capture = null;
 			Bitmap buffer = Helpers.Field<Bitmap>( saver, "imageBuffer" );
-			Color drawn = Color.Black;
+			Color drawn = Color.Empty;
 			DateTime end = DateTime.Now.AddSeconds( 10 );
-			while ( drawn.ToArgb() == Color.Black.ToArgb() && DateTime.Now < end )
+			while ( drawn.A == 0 && DateTime.Now < end )
 			{
 				Application.DoEvents();
 				Thread.Sleep( 50 );
@@ -46,7 +48,10 @@ namespace WebCamSaver.Tests
 				lock ( capture )
 					drawn = buffer.GetPixel( buffer.Width / 2, buffer.Height / 2 );
 			}
-			Assert.NotEqual( Color.Black.ToArgb(), drawn.ToArgb() );
+			Assert.Equal( 255, drawn.A );
+			Assert.Equal( Screen.PrimaryScreen.Bounds.Size, buffer.Size );
+			Thread.Sleep( 300 );
+			Assert.True( Helpers.Field<Thread>( saver, "theCapThread" ).IsAlive );
 
 			WebCam shown = capture.WebCam;
 			Helpers.Call( saver, "ScreenSaver_KeyDown", null, new KeyEventArgs( Keys.N ) );
@@ -61,6 +66,7 @@ namespace WebCamSaver.Tests
 			Assert.False( saver.IsDisposed );
 			Helpers.Call( saver, "ScreenSaver_MouseMove", null, new MouseEventArgs( MouseButtons.None, 0, at.X + 30, at.Y, 0 ) );
 			Assert.True( saver.IsDisposed );
+			Control.CheckForIllegalCrossThreadCalls = false;
 		}
 
 		[Fact]
